@@ -229,7 +229,7 @@ namespace GRExt
 					if(isEncrypted == true)
 					{
 						byte[] unencrypted = Decrypt ( encryptedContents );
-						xmlPlayerData = XDocument.Parse (Encoding.UTF8.GetString(unencrypted, 0, unencrypted.Length));
+						xmlPlayerData = XDocument.Parse (Encoding.UTF8.GetString(unencrypted, 0, unencrypted.Length).TrimEnd('\0'));
 					}
 					else
 					{
