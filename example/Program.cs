@@ -25,6 +25,12 @@ namespace GRExt.Example
 			product = IAPManager.Manager.Products["coins100"];
 			LicenseData license = IAPManager.Manager.Licenses["coins100"];
 			Console.WriteLine(IAPManager.Manager.DebugMessage + ": product " + product.ID + " (" + product.Name + ", " + product.FormattedPrice + ", " + product.ProductType + "), licence active: " + license.IsActive);
+
+			DvcManager device = new DvcManager();
+			device.startVibrate(0.5);
+			device.stopVibration();
+			IAPManager.Manager.requestReviewPage();
+			IAPManager.Manager.requestMailPage();
 		}
 	}
 }

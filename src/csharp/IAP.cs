@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Microsoft.Phone.Tasks;
 
 namespace GRExt
 {
@@ -101,12 +102,12 @@ namespace GRExt
 
 		public void requestReviewPage()
 		{
-
+			new MarketplaceReviewTask().Show();
 		}
 		
 		public void requestMailPage()
 		{
-
+			new EmailComposeTask().Show();
 		}
 		
 		public Dictionary<string, ProductData> Products
