@@ -1,5 +1,4 @@
 using System;
-using GRExt;
 
 namespace GRExt.Example
 {
