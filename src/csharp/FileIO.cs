@@ -220,20 +220,20 @@ namespace GRExt
 			{
 				{
 					Stream fs = new StreamReader(path).BaseStream;
-					byte[] encryptedContents = new byte[fs.Length];
+					byte[] fileContents = new byte[fs.Length];
 					
-					fs.Read(encryptedContents, 0, encryptedContents.Length);
+					fs.Read(fileContents, 0, fileContents.Length);
 					fs.Close();
 					
 					XDocument xmlPlayerData = new XDocument();
 					if(isEncrypted == true)
 					{
-						byte[] unencrypted = Decrypt ( encryptedContents );
+						byte[] unencrypted = Decrypt ( fileContents );
 						xmlPlayerData = XDocument.Parse (Encoding.UTF8.GetString(unencrypted, 0, unencrypted.Length).TrimEnd('\0'));
 					}
 					else
 					{
-						xmlPlayerData = XDocument.Parse (Encoding.UTF8.GetString(encryptedContents, 0, encryptedContents.Length));
+						xmlPlayerData = XDocument.Parse (Encoding.UTF8.GetString(fileContents, 0, fileContents.Length));
 					}
 					
 					
