@@ -225,7 +225,7 @@ namespace GRExt
 					fs.Read(fileContents, 0, fileContents.Length);
 					fs.Close();
 					
-					XDocument xmlPlayerData = new XDocument();
+					XDocument xmlPlayerData;
 					if(isEncrypted == true)
 					{
 						byte[] unencrypted = Decrypt ( fileContents );
@@ -426,7 +426,7 @@ namespace GRExt
 	      var cryptoStream = new CryptoStream(memoryStream, decryptor, CryptoStreamMode.Read);
 	      var plainTextBytes = new byte[cipherTextBytes.Length];
 	
-	      var decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+	      cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
 	      memoryStream.Close();
 	      cryptoStream.Close();
 	      return plainTextBytes;
